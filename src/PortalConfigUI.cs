@@ -728,4 +728,19 @@ namespace ValheimPortals
             }
         }
     }
+
+    [HarmonyPatch(typeof(TeleportWorld), "Interact")]
+    internal static class TeleportWorld_Interact_Patch
+    {
+        private static bool Prefix(TeleportWorld __instance, bool hold, ref bool __result)
+        {
+            ZNetView nview = __instance.GetComponent<ZNetView>();
+            __result = false;
+            if (hold || nview == null || !nview.IsValid()) return false;
+            __result = true;
+            if (PortalPerms.CanEdit(PortalInfo.FromZDO(nview.GetZDO()))) PortalConfigUI.Open(nview);
+            else if (Player.m_localPlayer != null) Player.m_localPlayer.Message(MessageHud.MessageType.Center, "$piece_noaccess");
+            return false;
+        }
+    }
 }

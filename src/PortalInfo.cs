@@ -1,3 +1,4 @@
+using HarmonyLib;
 using UnityEngine;
 
 namespace ValheimPortals
@@ -117,6 +118,22 @@ namespace ValheimPortals
             if (name.Length > MaxNameLength)
                 name = name.Substring(0, MaxNameLength);
             return name;
+        }
+    }
+
+    [HarmonyPatch(typeof(Piece), "SetCreator")]
+    internal static class Piece_SetCreator_Patch
+    {
+        private static void Postfix(Piece __instance)
+        {
+            ZNetView nview = __instance.GetComponent<ZNetView>();
+            if (__instance.GetComponent<TeleportWorld>() == null || nview == null || !nview.IsValid() || Player.m_localPlayer == null)
+                return;
+            ZDO zdo = nview.GetZDO();
+            zdo.Set(PortalInfo.KCreatorName, Player.m_localPlayer.GetPlayerName());
+            zdo.Set(PortalInfo.KGuild, GuildBridge.MyGuild());
+            zdo.Set(PortalInfo.KGuildName, GuildBridge.MyGuildName());
+            zdo.Set(PortalInfo.KCreatorRef, GuildBridge.MyGuildsRef());
         }
     }
 }

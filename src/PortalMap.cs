@@ -325,4 +325,40 @@ namespace ValheimPortals
             }
         }
     }
+
+    [HarmonyPatch(typeof(Minimap), "Update")]
+    internal static class Minimap_Update_Patch
+    {
+        private static void Postfix()
+        {
+            PortalMap.OnMinimapUpdate();
+        }
+    }
+
+    [HarmonyPatch(typeof(Minimap), "UpdatePins")]
+    internal static class Minimap_UpdatePins_Patch
+    {
+        private static void Postfix()
+        {
+            PortalMap.OnUpdatePins();
+        }
+    }
+
+    [HarmonyPatch(typeof(Minimap), "OnMapLeftClick")]
+    internal static class Minimap_OnMapLeftClick_Patch
+    {
+        private static bool Prefix()
+        {
+            return !PortalMap.HandleClick();
+        }
+    }
+
+    [HarmonyPatch(typeof(Minimap), "OnMapRightClick")]
+    internal static class Minimap_OnMapRightClick_Patch
+    {
+        private static bool Prefix()
+        {
+            return !PortalMap.HandleRightClick();
+        }
+    }
 }

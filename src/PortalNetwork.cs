@@ -152,3 +152,38 @@ namespace ValheimPortals
         }
     }
 }
+
+namespace ValheimPortals
+{
+    [HarmonyPatch(typeof(ZNetScene), "Awake")]
+    internal static class ZNetScene_Awake_Patch
+    {
+        private static void Postfix(ZNetScene __instance)
+        {
+            PortalNetwork.ScanPrefabs(__instance);
+        }
+    }
+
+    [HarmonyPatch(typeof(ZNet), "Awake")]
+    internal static class ZNet_Awake_Patch
+    {
+        private static void Postfix()
+        {
+            PortalNetwork.Register();
+            ServerSync.Register();
+        }
+    }
+
+    [HarmonyPatch(typeof(TeleportWorld), "Teleport")]
+    internal static class TeleportWorld_Teleport_Patch
+    {
+        private static bool Prefix(TeleportWorld __instance, Player player)
+        {
+            ZNetView nview = __instance.GetComponent<ZNetView>();
+            if (player == Player.m_localPlayer && Time.time >= PortalMap.BlockTeleportUntil && !PortalMap.Active
+                && nview != null && nview.IsValid())
+                PortalNetwork.RequestList(nview.GetZDO().m_uid);
+            return false;
+        }
+    }
+}

@@ -70,4 +70,17 @@ namespace ValheimPortals
             return false;
         }
     }
+
+    [HarmonyPatch(typeof(TeleportWorld), "Awake")]
+    internal static class TeleportWorld_Awake_Patch
+    {
+        private static void Postfix(TeleportWorld __instance)
+        {
+            ZNetView nview = __instance.GetComponent<ZNetView>();
+            if (nview == null || !nview.IsValid())
+                return;
+            PortalProtection.Track(__instance);
+            nview.Register<ZPackage>(PortalConfigUI.RpcSetConfig, (sender, pkg) => PortalConfigUI.RPC_SetConfig(nview, sender, pkg));
+        }
+    }
 }
