@@ -29,6 +29,7 @@ namespace ValheimPortals.Example
                 {
                     if (!Run(a))
                         Console.WriteLine("? unknown command or arguments: " + line);
+                    _world.Settle();
                 }
                 catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is System.Collections.Generic.KeyNotFoundException)
                 {

@@ -56,7 +56,8 @@ namespace ValheimPortals.Example
             scene.m_prefabs.Add(PortalPrefab);
             scene.m_prefabs.AddRange(odb.m_items);
             sceneGo.SetActive(true);
-            Wait(10f);
+            // Loading the world takes a while: any earlier cooldown or request has run out.
+            Frame.Step(60f);
         }
 
         private static GameObject Prefab(string name, params Type[] components)

@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace ValheimPortals.Tests
@@ -9,20 +10,54 @@ namespace ValheimPortals.Tests
         public void WalkingIntoAPortalOpensTheMapWithThePortalsOpenToThePlayer()
         {
             var w = Worlds.Start();
-            w.Become("Other");
+            w.Play("Other");
             w.Build("Far", 100f, 0f);
-            w.Build("Mine", 50f, 50f);
-            Plugin.LegacyType.Value = (int)PortalType.Pessoal;
-            w.Become("Me");
-            Plugin.LegacyType.Value = (int)PortalType.Publico;
+            w.Build("Theirs", 50f, 50f);
+            w.SetType("Theirs", PortalType.Pessoal);
+            w.Play("Me");
             w.Build("Home", 0f, 0f);
-            w.ZdoOf("Mine").Set(PortalInfo.KType, (int)PortalType.Pessoal);
+            w.ZdoOf("Home").Set(PortalInfo.KColor, "#FF0000");
             w.TakeMessages();
 
             w.Enter("Home");
 
-            Assert.Equal(new[] { "Far [Public]", "Home [Public] - here" }, w.Pins.Select(p => p.m_name).OrderBy(n => n));
+            Assert.Equal(new[] { "Far [Public]", "Home [Public] - here" }, w.Labels());
+            Minimap.PinData home = w.Pins.Single(p => p.m_name.StartsWith("Home"));
+            Assert.Equal("FF0000", ColorUtility.ToHtmlStringRGB(home.m_iconElement.color));
+            Assert.Equal("Icon4", home.m_icon.name);
             Assert.Equal(Texts.T("map_hint_fav"), w.Last());
+        }
+
+        [Fact]
+        public void AMapOfTheCurrentPortalAloneSaysSo()
+        {
+            var w = Worlds.Start();
+            w.Play("Me");
+            w.Build("Home", 0f, 0f);
+
+            w.Enter("Home");
+
+            Assert.Equal(new[] { "Home [Public] - here" }, w.Labels());
+            Assert.Equal(Texts.T("map_none"), w.Last());
+        }
+
+        [Fact]
+        public void EscapeOrWalkingAwayClosesTheMap()
+        {
+            var w = Worlds.Start();
+            w.Play("Me");
+            w.Build("Home", 0f, 0f);
+            w.Build("Far", 100f, 0f);
+
+            w.Enter("Home");
+            w.Key(KeyCode.Escape);
+            Assert.False(Minimap.IsOpen() || PortalMap.Active);
+
+            w.Enter("Home");
+            Assert.True(PortalMap.Active);
+            w.Walk(Plugin.MapCloseDistance.Value + 1f, 0f);
+            w.Settle();
+            Assert.False(Minimap.IsOpen() || PortalMap.Active);
         }
     }
 }
