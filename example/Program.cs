@@ -71,7 +71,7 @@ namespace ValheimPortals.Example
         private static void Print()
         {
             foreach (string m in _world.TakeMessages())
-                Console.WriteLine("  [message] " + m);
+                Console.WriteLine("  [message] " + Localization.instance.Localize(m));
         }
 
         private static void Look(World w)

@@ -49,6 +49,8 @@ namespace ValheimPortals.Example
             odb.m_items.Add(Item("CopperOre", "$item_copperore", false));
             Localization.instance.AddWord("item_coins", "Coins");
             Localization.instance.AddWord("item_copperore", "Copper ore");
+            Localization.instance.AddWord("msg_noteleport", "You can't teleport carrying that.");
+            Localization.instance.AddWord("piece_noaccess", "You have no access.");
 
             var sceneGo = new GameObject("_ZNetScene");
             sceneGo.SetActive(false);
@@ -78,9 +80,11 @@ namespace ValheimPortals.Example
             return go;
         }
 
-        // Becomes that player, made on first use.
+        // Becomes that player, made on first use: another client, so this one's map and editor close.
         public Player Become(string name)
         {
+            PortalMap.CloseMap();
+            PortalConfigUI.Close();
             if (!Players.TryGetValue(name, out Player p))
             {
                 p = new GameObject("Player_" + name).AddComponent<Player>();

@@ -17,6 +17,8 @@ namespace ValheimPortals.Tests
             w.Play("Me");
             w.Build("Home", 0f, 0f);
             w.ZdoOf("Home").Set(PortalInfo.KColor, "#FF0000");
+            w.ZdoOf("Home").Set(PortalInfo.KIcon, "pin:Gone");
+            w.ZdoOf("Far").Set(PortalInfo.KIcon, "pin:Gone");
             w.TakeMessages();
 
             w.Enter("Home");
@@ -24,7 +26,7 @@ namespace ValheimPortals.Tests
             Assert.Equal(new[] { "Far [Public]", "Home [Public] - here" }, w.Labels());
             Minimap.PinData home = w.Pins.Single(p => p.m_name.StartsWith("Home"));
             Assert.Equal("FF0000", ColorUtility.ToHtmlStringRGB(home.m_iconElement.color));
-            Assert.Equal("Icon4", home.m_icon.name);
+            Assert.Equal(("Icon4", "Icon3"), (home.m_icon.name, w.Pins.Single(p => p.m_name.StartsWith("Far")).m_icon.name));
             Assert.Equal(Texts.T("map_hint_fav"), w.Last());
         }
 
