@@ -16,12 +16,13 @@ namespace ValheimPortals.Tests
             w.Ui("NameInput", "North <Gate>");
             w.Ui(Texts.T("type_personal"));
             w.Ui("HexInput", "#00ff80");
+            w.Ui("R", "16");
             w.Ui("Icon1");
             w.Ui(Texts.T("ui_ok"));
 
             Assert.False(w.Editor);
             PortalInfo info = PortalInfo.FromZDO(w.ZdoOf("Gate"));
-            Assert.Equal(("North Gate", PortalType.Pessoal, "#00FF80", "pin:Icon1"), (info.Name, info.Type, info.Color, info.Icon));
+            Assert.Equal(("North Gate", PortalType.Pessoal, "#10FF80", "pin:Icon1"), (info.Name, info.Type, info.Color, info.Icon));
         }
 
         [Fact]

@@ -44,6 +44,25 @@ namespace ValheimPortals.Tests
         }
 
         [Fact]
+        public void AnAnswerOfAnotherVersionIsRefused()
+        {
+            var w = Worlds.Start();
+            w.Play("Me");
+            w.Build("Home", 0f, 0f);
+            ZNet.SetServer(false);
+            ZNet.instance.SetServerPeer(new ZNetPeer { m_uid = 5L });
+            w.Enter("Home");
+
+            var answer = new ZPackage();
+            answer.Write("2.0.0");
+            ZRoutedRpc.instance.Deliver(5L, ZDOID.None, "VP_ListResponse", answer);
+            w.Wait(6f);
+
+            Assert.Equal(new[] { Texts.T("version_mismatch", "1.0.5", "2.0.0") }, w.TakeMessages());
+            Assert.False(PortalMap.Active);
+        }
+
+        [Fact]
         public void EscapeOrWalkingAwayClosesTheMap()
         {
             var w = Worlds.Start();

@@ -89,8 +89,12 @@ namespace ValheimPortals.Tests
             w.Edit("Gate");
             Dictionary<string, bool> live = TypeButtons(w);
             Assert.True(live[Texts.T("type_guild")] && live[Texts.T("type_alliance")] && live[Texts.T("type_group")]);
-            w.Key(UnityEngine.KeyCode.Escape);
+            w.Ui(Texts.T("type_alliance"));
+            w.Ui(Texts.T("type_alliance"));
+            w.Ui(Texts.T("ui_ok"));
+            Assert.Equal(PortalType.Guilda, PortalInfo.FromZDO(w.ZdoOf("Gate")).Type);
 
+            w.SetType("Gate", PortalType.Publico);
             Bridges.Uninstall();
             w.Edit("Gate");
             Dictionary<string, bool> greyed = TypeButtons(w);

@@ -24,9 +24,6 @@ public class Minimap : MonoBehaviour
         public string m_name;
         public PinType m_type;
         public Sprite m_icon;
-        public Vector3 m_pos;
-        public bool m_save;
-        public bool m_checked;
         public RectTransform m_uiElement;
         public Image m_iconElement;
     }
@@ -55,7 +52,7 @@ public class Minimap : MonoBehaviour
 
     public PinData AddPin(Vector3 pos, PinType type, string name, bool save, bool isChecked)
     {
-        var pin = new PinData { m_pos = pos, m_type = type, m_name = name, m_save = save, m_checked = isChecked };
+        var pin = new PinData { m_type = type, m_name = name };
         pin.m_icon = m_icons.Find(i => i.m_name == type)?.m_icon;
         m_pins.Add(pin);
         return pin;

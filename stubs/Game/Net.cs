@@ -62,7 +62,6 @@ public class ZDO
     public void Set(int hash, long value) => m_values[hash] = value;
     public void Set(string name, string value) => Set(name.GetStableHashCode(), value);
     public void Set(string name, int value) => m_values[name.GetStableHashCode()] = value;
-    public void Set(string name, long value) => Set(name.GetStableHashCode(), value);
 
     public string GetString(int hash, string defaultValue = "") => m_values.TryGetValue(hash, out object v) && v is string s ? s : defaultValue;
     public string GetString(string name, string defaultValue = "") => GetString(name.GetStableHashCode(), defaultValue);
@@ -148,8 +147,6 @@ public class ZPackage
 public class ZRoutedRpc
 {
     public static ZRoutedRpc instance;
-    public const long Everybody = 0L;
-
     public struct Call
     {
         public long Target;
@@ -176,9 +173,9 @@ public class ZRoutedRpc
 
     public void InvokeRoutedRPC(long targetPeerID, ZDOID targetZDO, string methodName, params object[] parameters)
     {
-        if (targetPeerID == m_id || targetPeerID == Everybody)
+        if (targetPeerID == m_id)
             Deliver(m_id, targetZDO, methodName, parameters);
-        if (targetPeerID != m_id)
+        else
             Sent.Add(new Call { Target = targetPeerID, TargetZDO = targetZDO, Method = methodName, Parameters = Copy(parameters) });
     }
 
@@ -205,7 +202,6 @@ public class ZRoutedRpc
 public class ZNetPeer
 {
     public long m_uid;
-    public string m_playerName = "";
     public ZDOID m_characterID;
     // The server's admin list, reduced to one flag a peer.
     public bool m_admin;
@@ -239,7 +235,6 @@ public class ZNet : MonoBehaviour
     public ZNetPeer GetServerPeer() => m_isServer ? null : m_serverPeer;
     public void SetServerPeer(ZNetPeer peer) => m_serverPeer = peer;
     public ZNetPeer GetPeer(long uid) => m_peers.Find(p => p.m_uid == uid);
-    public List<ZNetPeer> GetPeers() => m_peers;
 
     // A peer has joined this server.
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -226,7 +226,6 @@ namespace UnityEngine
         // carries out the frame's Destroy calls and forgets the keys pressed in it.
         public static void Step(float dt)
         {
-            Time.deltaTime = dt;
             Time.time += dt;
             Time.unscaledTime += dt;
             Time.realtimeSinceStartup += dt;
