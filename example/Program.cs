@@ -31,9 +31,9 @@ namespace ValheimPortals.Example
                         Console.WriteLine("? unknown command or arguments: " + line);
                     _world.Settle();
                 }
-                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is System.Collections.Generic.KeyNotFoundException)
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is System.Collections.Generic.KeyNotFoundException)
                 {
-                    Console.WriteLine("? " + (e is System.Collections.Generic.KeyNotFoundException ? "no such portal or item" : "bad arguments") + ": " + line);
+                    Console.WriteLine("? " + (e is System.Collections.Generic.KeyNotFoundException ? "no such portal, player or item" : "bad arguments") + ": " + line);
                 }
                 Print();
             }
