@@ -286,8 +286,6 @@ public class ZNetScene : MonoBehaviour
         instance = this;
     }
 
-    public GameObject GetPrefab(string name) => m_prefabs.Find(p => p.name == name);
-
     // Builds the object of a ZDO from its prefab, as the game does for each ZDO near a player.
     public GameObject CreateObject(ZDO zdo)
     {
