@@ -10,6 +10,7 @@ namespace ValheimPortals.Tests
             var w = Worlds.Start();
             w.Play("Me");
             w.Build("Gate", 0f, 0f);
+            w.Build("Yard", 40f, 0f);
 
             Assert.True(w.Edit("Gate"));
             Assert.True(w.Editor);
@@ -23,6 +24,8 @@ namespace ValheimPortals.Tests
             Assert.False(w.Editor);
             PortalInfo info = PortalInfo.FromZDO(w.ZdoOf("Gate"));
             Assert.Equal(("North Gate", PortalType.Pessoal, "#10FF80", "pin:Icon1"), (info.Name, info.Type, info.Color, info.Icon));
+            PortalInfo other = PortalInfo.FromZDO(w.ZdoOf("Yard"));
+            Assert.Equal(("Yard", PortalType.Publico), (other.Name, other.Type));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's object life: GameObject, Component, Transform and MonoBehaviour.
 // AddComponent runs Awake; Destroy takes effect at the end of the frame (Frame.Step) and runs
-// OnDestroy; a destroyed object equals null and converts to false.
+// OnDestroy; a destroyed object equals null and converts to false. Instantiate gives each copied
+// component a new instance of its type (its field initializers run) with the public fields' values.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -60,9 +61,10 @@ namespace UnityEngine
             go.transform.localScale = original.transform.localScale;
             foreach (Component c in original.m_components.Skip(1))
             {
-                Component clone = (Component)c.MemberwiseClone();
+                var clone = (Component)Activator.CreateInstance(c.GetType(), true);
+                foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+                    f.SetValue(clone, f.GetValue(c));
                 clone.gameObject = go;
-                clone.m_awake = false;
                 go.m_components.Add(clone);
             }
             foreach (Transform child in original.transform)
