@@ -151,10 +151,7 @@ namespace ValheimPortals
             }
         }
     }
-}
 
-namespace ValheimPortals
-{
     [HarmonyPatch(typeof(ZNetScene), "Awake")]
     internal static class ZNetScene_Awake_Patch
     {
