@@ -22,7 +22,6 @@ public class Minimap : MonoBehaviour
     public class PinData
     {
         public string m_name;
-        public PinType m_type;
         public Sprite m_icon;
         public RectTransform m_uiElement;
         public Image m_iconElement;
@@ -52,7 +51,7 @@ public class Minimap : MonoBehaviour
 
     public PinData AddPin(Vector3 pos, PinType type, string name, bool save, bool isChecked)
     {
-        var pin = new PinData { m_type = type, m_name = name };
+        var pin = new PinData { m_name = name };
         pin.m_icon = m_icons.Find(i => i.m_name == type)?.m_icon;
         m_pins.Add(pin);
         return pin;
