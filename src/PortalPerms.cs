@@ -60,8 +60,10 @@ namespace ValheimPortals
                 return false;
             if (IsServer)
             {
-                if (GroupBridge.ServerSameGroup(p.Creator, r.PlayerId) == true)
-                    return true;
+                // The server's verdict covers ValheimNPCs parties; the Groups mod's names it can't check.
+                bool? sg = GroupBridge.ServerSameGroup(p.Creator, r.PlayerId);
+                if (sg.HasValue)
+                    return sg.Value || r.GroupNames.Contains(p.CreatorName);
             }
             return r.GroupIds.Contains(p.Creator) || r.GroupNames.Contains(p.CreatorName);
         }

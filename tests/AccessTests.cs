@@ -37,6 +37,18 @@ namespace ValheimPortals.Tests
             {
                 "FriendAlliance [Alliance]", "GuildMate [Guild]", "Home [Personal] - here", "PalGroup [Group]", "Pub [Public]"
             }, w.Labels());
+
+            // Me leaves Pal's party on the server while the client's party view still lists Pal.
+            System.Collections.IEnumerable party = ValheimNPCs.Client.Party;
+            ValheimNPCs.Client.Party = new[] { new ValheimNPCs.PartyMember { Id = w.Players["Pal"].GetPlayerID() } };
+            try
+            {
+                ValheimNPCs.Server.FormParty(new System.Collections.Generic.List<long> { me });
+                w.Key(UnityEngine.KeyCode.Escape);
+                w.Enter("Home");
+                Assert.DoesNotContain("PalGroup [Group]", w.Labels());
+            }
+            finally { ValheimNPCs.Client.Party = party; }
         }
     }
 }
