@@ -126,7 +126,7 @@ public class FavoritesPanel : MonoBehaviour
         var hit = rowGo.AddComponent<Image>();
         // The base graphic is opaque white, so the Button's tint colours below show exactly. A
         // normal alpha of 0 keeps the row invisible but still clickable.
-        hit.color = new Color(1f, 1f, 1f, 1f);
+        hit.color = Color.white;
 
         var btn = rowGo.AddComponent<Button>();
         btn.targetGraphic = hit;

@@ -203,7 +203,7 @@ namespace ValheimPortals
             Label(p, Texts.T("ui_name"), 22f, new Vector2(0f, 313f), new Vector2(640f, 30f), TextAlignmentOptions.Left);
             _input = CloneInput(p, "NameInput", new Vector2(0f, 276f), new Vector2(640f, 42f), 22f);
             // The 32-character limit applies only to typing; ApplyConfig sanitizes the name again.
-            if (_input != null) _input.characterLimit = 32;
+            if (_input != null) _input.characterLimit = PortalInfo.MaxNameLength;
 
             Label(p, Texts.T("ui_type"), 22f, new Vector2(0f, 233f), new Vector2(640f, 30f), TextAlignmentOptions.Left);
             AddTypeButton(p, PortalType.Pessoal, Texts.T("type_personal"), new Vector2(-258f, 196f));
@@ -250,7 +250,7 @@ namespace ValheimPortals
             List<string> keys = IconRegistry.Keys();
             // An icon key not in the registry is replaced with the default before the grid is
             // drawn.
-            if (!keys.Contains(_icon)) _icon = "pin:Icon4";
+            if (!keys.Contains(_icon)) _icon = PortalInfo.DefaultIcon;
             // The grid holds at most 11 × 3 = 33 icons; further keys get no button.
             const int cols = 11, maxIcons = cols * 3;
             for (int i = 0; i < keys.Count && i < maxIcons; i++)
@@ -431,7 +431,7 @@ namespace ValheimPortals
                 pkg.Write(name);
                 pkg.Write((int)_type);
                 pkg.Write("#" + ColorUtility.ToHtmlStringRGB(_color));
-                pkg.Write(_icon ?? "pin:Icon4");
+                pkg.Write(_icon ?? PortalInfo.DefaultIcon);
                 // Non-creators send empty guild strings. ApplyConfig ignores these fields unless
                 // the creator flag is set.
                 pkg.Write(_isCreator ? _myGuild : "");
@@ -470,18 +470,18 @@ namespace ValheimPortals
             string guildsRef = c.ReadString();
 
             // A name that sanitizes to empty leaves the stored vp_name unchanged.
-            if (name.Length > 0) zdo.Set("vp_name", name);
-            zdo.Set("vp_type", type);
-            zdo.Set("vp_color", PortalInfo.SanitizeColor(color));
+            if (name.Length > 0) zdo.Set(PortalInfo.KName, name);
+            zdo.Set(PortalInfo.KType, type);
+            zdo.Set(PortalInfo.KColor, PortalInfo.SanitizeColor(color));
             // Icon keys longer than 64 characters are replaced with the default key.
-            zdo.Set("vp_icon", icon.Length <= 64 ? icon : "pin:Icon4");
+            zdo.Set(PortalInfo.KIcon, icon.Length <= 64 ? icon : PortalInfo.DefaultIcon);
             // Guild fields are written only when the creator flag is set, so a non-creator edit
             // keeps the stored guild. An empty guildsRef keeps the previous vp_cref.
             if (isCreator)
             {
-                zdo.Set("vp_guild", guildUid);
-                zdo.Set("vp_gname", PortalInfo.SanitizeName(guildName));
-                if (guildsRef.Length > 0) zdo.Set("vp_cref", guildsRef);
+                zdo.Set(PortalInfo.KGuild, guildUid);
+                zdo.Set(PortalInfo.KGuildName, PortalInfo.SanitizeName(guildName));
+                if (guildsRef.Length > 0) zdo.Set(PortalInfo.KCreatorRef, guildsRef);
             }
         }
 

@@ -193,7 +193,7 @@ namespace ValheimPortals
             foreach (Vector3 pos in Favorites.Load())
             {
                 Entry e = _entries.Find(x => Favorites.Near(pos, x.Info.Pos));
-                if (e != null && !_favorites.Contains(e.Info) && _favorites.Count < 9)
+                if (e != null && !_favorites.Contains(e.Info) && _favorites.Count < FavoritesPanel.MaxShown)
                 {
                     _favorites.Add(e.Info);
                     if (e.Current)
