@@ -62,8 +62,8 @@ public static class GroupBridge
                 // Matching is by name only, so any other member sharing the local player's name is
                 // left out too.
                 string own = Player.m_localPlayer ? Player.m_localPlayer.GetPlayerName() : "";
-                if (_gGroupPlayers.Invoke(null, null) is System.Collections.IEnumerable names2)
-                    foreach (object g in names2)
+                if (_gGroupPlayers.Invoke(null, null) is System.Collections.IEnumerable players)
+                    foreach (object g in players)
                     {
                         string n = g?.GetType().GetField("name", Inst)?.GetValue(g) as string;
                         if (!string.IsNullOrEmpty(n) && n != own)
@@ -91,7 +91,7 @@ public static class GroupBridge
             if (party == null)
                 return false;
             // Members must be a List<long>. Any other type makes the result false.
-            var members = party.GetType().GetField("members", Inst)?.GetValue(party) as System.Collections.Generic.List<long>;
+            var members = party.GetType().GetField("members", Inst)?.GetValue(party) as List<long>;
             return members != null && members.Contains(b);
         }
         catch { return null; }
@@ -105,7 +105,7 @@ public static class GroupBridge
         // first call are never seen.
         _init = true;
 
-        foreach (System.Reflection.Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
+        foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
         {
             try
             {

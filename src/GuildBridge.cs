@@ -241,7 +241,7 @@ public static class GuildBridge
             return;
         _init = true;
 
-        foreach (System.Reflection.Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
+        foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
         {
             try
             {

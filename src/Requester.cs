@@ -44,8 +44,8 @@ namespace ValheimPortals
                 Guild = pkg.ReadString(),
                 GuildsRef = pkg.ReadString()
             };
-            int GroupIdsCount = pkg.ReadInt();
-            for (int i = 0; i < GroupIdsCount; i++)
+            int groupIdsCount = pkg.ReadInt();
+            for (int i = 0; i < groupIdsCount; i++)
                 r.GroupIds.Add(pkg.ReadLong());
             int groupNamesCount = pkg.ReadInt();
             for (int i = 0; i < groupNamesCount; i++)
